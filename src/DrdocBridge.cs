@@ -547,6 +547,8 @@ namespace DrdocBridge
 			// These values are kept so InicializaServer can build the channel again after a drop.
 			g_valueA = valueA;
 			g_valueB = valueB;
+			// The channel being replaced is released, so a reconnect or a new address leaves none open.
+			((IClientChannel)com)?.Abort();
 			com = new ServiceWrapper<IDrdocWcfService>(valueA, valueB).Channel;
 		}
 
