@@ -33,9 +33,7 @@ namespace DrdocBridge
 
 		int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError);
 	}
-}
-namespace DrdocBridge
-{
+
 	/// <summary>
 	/// With AutoDual, the dispatch layout follows member order. The ProgId is the name COM clients
 	/// use to create this class.
@@ -112,7 +110,7 @@ namespace DrdocBridge
 				Params = "";
 			}
 			object[] array;
-			if (Params is object[] && Params != System.DBNull.Value)
+			if (Params is object[])
 			{
 				array = (object[])Params;
 			}
@@ -564,7 +562,7 @@ namespace DrdocBridge
 				}
 				else
 				{
-					((ICommunicationObject)(IClientChannel)com).Close();
+					((IClientChannel)com).Close();
 				}
 			}
 		}
