@@ -69,9 +69,8 @@ namespace DrdocBridge
 		{
 			try
 			{
-				object obj = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 				// A null result becomes DBNull.Value so the COM caller receives an empty variant.
-				return (obj != null) ? obj : DBNull.Value;
+				return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
 			}
 			catch (FaultException ex)
 			{
@@ -82,14 +81,12 @@ namespace DrdocBridge
 				// Reconnects and retries once. The retry sits outside the try, so a second failure
 				// reaches the COM caller as the raw exception, not as a COMException.
 				InicializaServer();
-				object obj2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				return (obj2 != null) ? obj2 : DBNull.Value;
+				return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
 			}
 			catch (TimeoutException)
 			{
 				InicializaServer();
-				object obj3 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				return (obj3 != null) ? obj3 : DBNull.Value;
+				return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
 			}
 			catch (Exception ex2)
 			{
@@ -134,16 +131,16 @@ namespace DrdocBridge
 			catch (CommunicationException)
 			{
 				InicializaServer();
-				object result2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
+				object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
 				Params = "";
-				return result2;
+				return result;
 			}
 			catch (TimeoutException)
 			{
 				InicializaServer();
-				object result3 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
+				object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref array, ref OwnerData);
 				Params = "";
-				return result3;
+				return result;
 			}
 			catch (Exception ex2)
 			{
@@ -324,22 +321,22 @@ namespace DrdocBridge
 
 		public int Generic(object pDataIN, out object pDataOUT)
 		{
-			object[] pDataIN2;
+			object[] arrDataIN;
 			// DBNull is sent as a one-element array holding "". Any other value must be an
 			// object[].
 			if (pDataIN is DBNull)
 			{
-				pDataIN2 = new object[1];
-				pDataIN2[0] = "";
+				arrDataIN = new object[1];
+				arrDataIN[0] = "";
 			}
 			else
 			{
-				pDataIN2 = (object[])pDataIN;
+				arrDataIN = (object[])pDataIN;
 			}
 			try
 			{
-				int result = com.Generic(pDataIN2, out var pDataOUT2);
-				pDataOUT = pDataOUT2;
+				int result = com.Generic(arrDataIN, out var arrDataOUT);
+				pDataOUT = arrDataOUT;
 				return result;
 			}
 			catch (FaultException ex)
@@ -412,9 +409,8 @@ namespace DrdocBridge
 		{
 			try
 			{
-				object[] pArrPrograma2 = (object[])pArrPrograma;
-				com.BuscarPathProgramaArreglo(pArrPrograma2, pStParams, pStTipUsua, pStCodUsua, out var pDataOUT2);
-				pDataOUT = pDataOUT2;
+				com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out var arrDataOUT);
+				pDataOUT = arrDataOUT;
 			}
 			catch (FaultException ex)
 			{
@@ -438,8 +434,7 @@ namespace DrdocBridge
 		{
 			try
 			{
-				object[] pDataIN2 = (object[])pDataIN;
-				return com.GenerarRMT(pDataIN2);
+				return com.GenerarRMT((object[])pDataIN);
 			}
 			catch (FaultException ex)
 			{
@@ -463,8 +458,7 @@ namespace DrdocBridge
 		{
 			try
 			{
-				object[] pDataIN2 = (object[])pDataIN;
-				com.AsignaEmpresa(pDataIN2);
+				com.AsignaEmpresa((object[])pDataIN);
 			}
 			catch (FaultException ex)
 			{
@@ -488,9 +482,8 @@ namespace DrdocBridge
 		{
 			try
 			{
-				object[] pDataIN2 = (object[])pDataIN;
-				int result = com.EjecutarSQL(pDataIN2, out var pDataOUT2, out pStError);
-				pDataOUT = pDataOUT2;
+				int result = com.EjecutarSQL((object[])pDataIN, out var arrDataOUT, out pStError);
+				pDataOUT = arrDataOUT;
 				return result;
 			}
 			catch (FaultException ex)
@@ -500,18 +493,16 @@ namespace DrdocBridge
 			catch (CommunicationException)
 			{
 				InicializaServer();
-				object[] pDataIN3 = (object[])pDataIN;
-				int result2 = com.EjecutarSQL(pDataIN3, out var pDataOUT3, out pStError);
-				pDataOUT = pDataOUT3;
-				return result2;
+				int result = com.EjecutarSQL((object[])pDataIN, out var arrDataOUT, out pStError);
+				pDataOUT = arrDataOUT;
+				return result;
 			}
 			catch (TimeoutException)
 			{
 				InicializaServer();
-				object[] pDataIN4 = (object[])pDataIN;
-				int result3 = com.EjecutarSQL(pDataIN4, out var pDataOUT4, out pStError);
-				pDataOUT = pDataOUT4;
-				return result3;
+				int result = com.EjecutarSQL((object[])pDataIN, out var arrDataOUT, out pStError);
+				pDataOUT = arrDataOUT;
+				return result;
 			}
 			catch (Exception ex4)
 			{
